@@ -79,6 +79,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
               _info.Dispose();
               _info = null;
             }
+            if(_il != null)
+            {
+              _il.Dispose();
+              _il = null;
+            }
             Controller = null;
           }
         }
