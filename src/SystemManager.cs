@@ -185,8 +185,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     {
       Image i1, i2;
       
-      i1 = (Image)_RM.GetImage("tpu-RobotActive.png");
-      i2 = (Image)_RM.GetImage("tpu-RobotInactive.png");
+      i1 = _RM.GetImage("tpu-RobotActive.png");
+      i2 = _RM.GetImage("tpu-RobotInactive.png");
 
       il = new ImageList();
 
