@@ -200,8 +200,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     #region Is virtual
     bool IsVirtual() 
     {
-      bool isVirtual = ( Controller.Type == ControllerType.VirtualMgmtSystem );
-      return isVirtual;
+      return Controller.Type == ControllerType.VirtualMgmtSystem;
     }
     #endregion 
     #region list_SelectedIndexChanged
@@ -258,10 +257,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         if(!string.IsNullOrEmpty(name))
         {
           Controller.DeleteSystem(name);
-          string[] installedSystems = Controller.InstalledSystems;
           // The refresh is posted to the UI thread. The installed-system array travels as the
           // sender argument, which ListSystemsAsync expects.
-          this.BeginInvoke(new System.EventHandler(ListSystemsAsync), installedSystems, EventArgs.Empty);
+          this.BeginInvoke(new System.EventHandler(ListSystemsAsync), Controller.InstalledSystems, EventArgs.Empty);
         }
       }
       catch(Exception e)
@@ -447,8 +445,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
       Module[] modules = _info.GetInstalledModules( ModuleType.Controller );
       if(modules != null && modules.Length > 0)
       {
-        Module m = modules[0];
-        foreach(Option o in m.Options)
+        foreach(Option o in modules[0].Options)
         {
           sb.Append(o.Name + nl);
           foreach(Option so in o.SubOptions)
